@@ -14,7 +14,7 @@ namespace LANNOTRA.Tests
 		/// <summary>
 		/// The host's part: a control in a shown form, its alarm map, one refresh.
 		/// </summary>
-		private static MultiDOAlarmCtrl Show(CIO io, bool offline, AI_AlarmStruc[] hi, AI_AlarmStruc[] lo)
+		internal static MultiDOAlarmCtrl Show(CIO io, bool offline, AI_AlarmStruc[] hi, AI_AlarmStruc[] lo)
 		{
 			MultiDOAlarmCtrl ctrl = new MultiDOAlarmCtrl(io, offline);
 			Form form = new Form();
@@ -25,7 +25,7 @@ namespace LANNOTRA.Tests
 			return ctrl;
 		}
 
-		private static AI_AlarmStruc[] NoAlarms(int aiCh)
+		internal static AI_AlarmStruc[] NoAlarms(int aiCh)
 		{
 			AI_AlarmStruc[] alarms = new AI_AlarmStruc[aiCh];
 			for (int i = 0; i < aiCh; i++)
@@ -33,17 +33,17 @@ namespace LANNOTRA.Tests
 			return alarms;
 		}
 
-		private static TreeView Tree(MultiDOAlarmCtrl ctrl)
+		internal static TreeView Tree(MultiDOAlarmCtrl ctrl)
 		{
 			return (TreeView)ctrl.Controls["doAlarmView"];
 		}
 
-		private static string[] Labels(MultiDOAlarmCtrl ctrl)
+		internal static string[] Labels(MultiDOAlarmCtrl ctrl)
 		{
 			return Tree(ctrl).Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 		}
 
-		private static void Select(MultiDOAlarmCtrl ctrl, string text)
+		internal static void Select(MultiDOAlarmCtrl ctrl, string text)
 		{
 			foreach (TreeNode node in Tree(ctrl).Nodes[0].Nodes)
 			{
@@ -57,7 +57,7 @@ namespace LANNOTRA.Tests
 			}
 		}
 
-		private static Button Button(MultiDOAlarmCtrl ctrl, string name)
+		internal static Button Button(MultiDOAlarmCtrl ctrl, string name)
 		{
 			return (Button)ctrl.Controls[name];
 		}
