@@ -57,11 +57,9 @@ namespace LANNOTRA
 
 			powerOnBit = new byte[io.module.doCh];
 			safeBit	= new byte [io.module.doCh];
-			// OffLineFlag is still false at this point, so the check in InitDO only sees
-			// gIO.isOffline.
+			OffLineFlag = ifOffline;
 			InitDO(this.DOCh);
 			getDOMapChannel();
-			OffLineFlag = ifOffline;
             activated = false;
 		}
 		protected override void Dispose( bool disposing )
@@ -169,13 +167,9 @@ namespace LANNOTRA
 
 		}
 		#region MEMBER FIELDS
-		/// <summary>
-		/// These arrays are static and shared by every instance. Constructing another control
-		/// replaces them.
-		/// </summary>
-		public static AI_AlarmStruc[] loAlarmStruct;
-		public static AI_AlarmStruc[] hiAlarmStruct;
-		public static DO_AlarmMap[] doAlarmMap;
+		public AI_AlarmStruc[] loAlarmStruct;
+		public AI_AlarmStruc[] hiAlarmStruct;
+		public DO_AlarmMap[] doAlarmMap;
 		private TreeNode rootNode;
 		private byte[] doBit;
 		private byte[] do_Only;
@@ -813,9 +807,6 @@ namespace LANNOTRA
 			short i = 0;
 			short status = 0;
 			short doVal = 0;
-			// This local array hides the field. It starts at zeros, so a failed online read sets
-			// every status to 0.
-			byte[] doBit = new byte [DOCh];
 			CmdDebug cmd = new CmdDebug("ReadDO");
 			if(!gIO.isOffline)
 			{

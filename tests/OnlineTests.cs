@@ -152,8 +152,27 @@ namespace LANNOTRA.Tests
 			io.module.ID = "02";
 			ctrl.UpdateAlarmMap(hi, lo);
 			ctrl.UpdateMultiDOAlarmStatus(new byte[3]);
+			Assert.Equal(new[] { "DO_0 Normal DO OFF", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
 			Assert.Equal("AI_0_High_Alarm(Latch)", ControlTests.Tree(ctrl).Nodes[0].Nodes[1].Nodes[0].Text);
 			Assert.Equal("AI_2_High_Alarm(Momentary)", ControlTests.Tree(ctrl).Nodes[0].Nodes[2].Nodes[0].Text);
+		}
+
+		[Fact]
+		public void EachControlKeepsItsOwnMapAndOfflineFlag()
+		{
+			io.module.autoConfig = true;
+			MultiDOAlarmCtrl offline = new MultiDOAlarmCtrl(io, true);
+			Assert.True(ControlTests.Button(offline, "btnSetPowerOn").Enabled);
+			Assert.True(ControlTests.Button(offline, "btnSetSafeValue").Enabled);
+
+			MultiDOAlarmCtrl ctrl = Show();
+			CModule other = new CModule();
+			other.aiCh = 1;
+			other.doCh = 1;
+			ControlTests.Show(new CIO(other), true, ControlTests.NoAlarms(1), ControlTests.NoAlarms(1));
+			ctrl.UpdateMultiDOAlarmStatus(new byte[3]);
+			Assert.Equal(new[] { "DO_0 Normal DO OFF", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
+			Assert.Equal(2, ControlTests.Tree(ctrl).Nodes[0].Nodes[1].Nodes.Count);
 		}
 	}
 }
