@@ -267,12 +267,15 @@ namespace LANNOTRA
 		{
 			short status = 0;
 			CmdDebug cmd = new CmdDebug("GetPower_Safe_AI");
-			// The fields and bit arrays are overwritten whatever status the read returns.
+			// The fields and bit arrays change only after a successful read.
 			status = AIProtocol.GetPower_Safe_AI(gIO,ref cmd, ref po, ref sa);
-			powerONValue = po;
-			safeValue = sa;
-			Protocol.toBinary((uint)po,gIO.module.doCh,powerOnBit);
-			Protocol.toBinary((uint)sa, gIO.module.doCh,safeBit);
+			if(status == 0)
+			{
+				powerONValue = po;
+				safeValue = sa;
+				Protocol.toBinary((uint)po,gIO.module.doCh,powerOnBit);
+				Protocol.toBinary((uint)sa, gIO.module.doCh,safeBit);
+			}
 
 			return status;
 		}
@@ -431,15 +434,17 @@ namespace LANNOTRA
 							{
 								almMode = "Latch";
 							}
-							// The exact-text check keeps repeated refreshes from adding duplicate
-							// nodes.
+							// A node is found by its prefix and takes the current mode, so repeated
+							// refreshes and mode changes add no duplicate nodes.
 							if(doAlarmMap[j].hiAlarmAICh[i] == 1)
 							{
 								bool flag = false;
 								for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 								{
-									if (rootNode.Nodes[j].Nodes[m].Text == "AI_" + i.ToString() + "_High_Alarm(" + almMode + ")")
+									if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_High_Alarm") >= 0)
 									{
+										if (rootNode.Nodes[j].Nodes[m].Text != "AI_" + i.ToString() + "_High_Alarm(" + almMode + ")")
+											rootNode.Nodes[j].Nodes[m].Text = "AI_" + i.ToString() + "_High_Alarm(" + almMode + ")";
 										flag = true;
 										break;
 									}
@@ -487,8 +492,10 @@ namespace LANNOTRA
 								bool flag = false;
 								for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 								{
-									if (rootNode.Nodes[j].Nodes[m].Text == "AI_" + i.ToString() + "_Low_Alarm(" + almMode + ")")
+									if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_Low_Alarm") >= 0)
 									{
+										if (rootNode.Nodes[j].Nodes[m].Text != "AI_" + i.ToString() + "_Low_Alarm(" + almMode + ")")
+											rootNode.Nodes[j].Nodes[m].Text = "AI_" + i.ToString() + "_Low_Alarm(" + almMode + ")";
 										flag = true;
 									}
 								}
@@ -537,7 +544,7 @@ namespace LANNOTRA
 						{
 							for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 							{
-								if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString())>=0)
+								if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_High_Alarm")>=0)
 								{
 									if (rootNode.Nodes[j].Nodes[m].ImageIndex != 1)
 										rootNode.Nodes[j].Nodes[m].ImageIndex = 1;
@@ -548,7 +555,7 @@ namespace LANNOTRA
 						{
 							for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 							{
-								if(rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString()) >= 0)
+								if(rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_High_Alarm") >= 0)
 								{
 									if (rootNode.Nodes[j].Nodes[m].ImageIndex !=0 )
 										rootNode.Nodes[j].Nodes[m].ImageIndex = 0;
@@ -560,7 +567,7 @@ namespace LANNOTRA
 						{
 							for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 							{
-								if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString()) >= 0)
+								if (rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_Low_Alarm") >= 0)
 								{
 									if (rootNode.Nodes[j].Nodes[m].ImageIndex !=1 )
 										rootNode.Nodes[j].Nodes[m].ImageIndex = 1;
@@ -571,7 +578,7 @@ namespace LANNOTRA
 						{
 							for(int m = 0;m < rootNode.Nodes[j].Nodes.Count;m++)
 							{
-								if(rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString()) >= 0)
+								if(rootNode.Nodes[j].Nodes[m].Text.IndexOf("AI_" + i.ToString() + "_Low_Alarm") >= 0)
 								{
 									if (rootNode.Nodes[j].Nodes[m].ImageIndex !=0)
 										rootNode.Nodes[j].Nodes[m].ImageIndex = 0;
@@ -714,6 +721,11 @@ namespace LANNOTRA
 		private void btnSetPowerOn_Click(object sender, System.EventArgs e)
 		{
 			int i = 0;
+			ushort po = 0;
+			ushort sa = 0;
+			// The module's masks are read first, so the one this button does not set is written
+			// back unchanged.
+			GetPowerOnSafeConfig(ref po, ref sa);
 			for (i=0 ; i<DOCh ; i++)
 			{
 				// The bits come from the DO-view labels. An output labelled "Alarm DO ON" or
@@ -729,6 +741,9 @@ namespace LANNOTRA
 		private void btnSetSafeValue_Click(object sender, System.EventArgs e)
 		{
 			int i = 0;
+			ushort po = 0;
+			ushort sa = 0;
+			GetPowerOnSafeConfig(ref po, ref sa);
 			for (i=0 ; i<DOCh ; i++)
 			{
 				if (rootNode.Nodes[i].Text.IndexOf("Normal DO ON") >=0)
@@ -819,7 +834,8 @@ namespace LANNOTRA
 
 		    for(i=0;i< DOCh;i++)
 		    {
-			    doAlarmMap[i].status = doBit[i];
+			    if(status == 0)
+				    doAlarmMap[i].status = doBit[i];
 		    }
 			return status;
 		}

@@ -11,11 +11,12 @@ namespace LANNOTRA.Tests
 {
 	/// <summary>
 	/// The control on a CIO opened to the stand-in module: AI 0's high alarm latches DO 1 and is
-	/// in alarm, AI 1's low alarm (momentary) also drives DO 1, AI 2's high alarm drives DO 2.
+	/// in alarm, AI 0's and AI 1's low alarms (momentary) also drive DO 1, AI 2's high alarm drives
+	/// DO 2.
 	/// </summary>
 	public class OnlineTests : IDisposable
 	{
-		private TcpListener standIn = ModuleStandIn.Start(0, "01", 3, 3, "0HL1!", "1LM1", "2HM2");
+		private TcpListener standIn = ModuleStandIn.Start(0, "01", 3, 3, "0HL1!", "0LM1", "1LM1", "2HM2");
 		private CIO io;
 		private AI_AlarmStruc[] hi = ControlTests.NoAlarms(3);
 		private AI_AlarmStruc[] lo = ControlTests.NoAlarms(3);
@@ -39,6 +40,8 @@ namespace LANNOTRA.Tests
 		{
 			hi[0].alarmMode = "L";
 			hi[0].alarmDOCh = 1;
+			lo[0].alarmMode = "M";
+			lo[0].alarmDOCh = 1;
 			lo[1].alarmMode = "M";
 			lo[1].alarmDOCh = 1;
 			hi[2].alarmMode = "M";
@@ -59,10 +62,8 @@ namespace LANNOTRA.Tests
 			Assert.Equal(new[] { "DO_0 Normal DO OFF", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
 			TreeNodeCollection nodes = ControlTests.Tree(ctrl).Nodes[0].Nodes;
 			Assert.Empty(nodes[0].Nodes);
-			Assert.Equal("AI_0_High_Alarm(Latch)", nodes[1].Nodes[0].Text);
-			Assert.Equal(1, nodes[1].Nodes[0].ImageIndex);
-			Assert.Equal("AI_1_Low_Alarm(Momentary)", nodes[1].Nodes[1].Text);
-			Assert.Equal(0, nodes[1].Nodes[1].ImageIndex);
+			Assert.Equal(new[] { "AI_0_High_Alarm(Latch)", "AI_0_Low_Alarm(Momentary)", "AI_1_Low_Alarm(Momentary)" }, nodes[1].Nodes.Cast<TreeNode>().Select(n => n.Text));
+			Assert.Equal(new[] { 1, 0, 0 }, nodes[1].Nodes.Cast<TreeNode>().Select(n => n.ImageIndex));
 			Assert.Equal("AI_2_High_Alarm(Momentary)", Assert.Single(nodes[2].Nodes.Cast<TreeNode>()).Text);
 			Assert.Equal("LANNOTRA", ctrl.assemName);
 			Assert.Equal(ctrl.assemVer, ctrl.protoVer);
@@ -84,13 +85,14 @@ namespace LANNOTRA.Tests
 		public void SetButtonsWriteTheNormalOutputsThatAreOn()
 		{
 			MultiDOAlarmCtrl ctrl = Show();
+			Assert.Equal("!01", io.Send("~01500000004"));
 			Assert.Equal("!01", io.Send("@010001"));
 			ctrl.UpdateMultiDOAlarmStatus(new byte[3]);
 			ControlTests.Button(ctrl, "btnSetPowerOn").PerformClick();
 			Refresh(ctrl, "rdoPO");
 			Assert.Equal(new[] { "DO_0_Power On Value", "DO_1_Not_Defined", "DO_2_Not_Defined" }, ControlTests.Labels(ctrl));
 			Refresh(ctrl, "rdoSA");
-			Assert.Equal(new[] { "DO_0_Not_Defined", "DO_1_Not_Defined", "DO_2_Not_Defined" }, ControlTests.Labels(ctrl));
+			Assert.Equal(new[] { "DO_0_Not_Defined", "DO_1_Not_Defined", "DO_2_Safe Value" }, ControlTests.Labels(ctrl));
 
 			Refresh(ctrl, "rdoDO");
 			ControlTests.Button(ctrl, "btnSetSafeValue").PerformClick();
@@ -142,17 +144,18 @@ namespace LANNOTRA.Tests
 		}
 
 		[Fact]
-		public void RefusalKeepsTheMappingAndAutoConfigDisablesSetButtons()
+		public void RefusalKeepsTheOutputsAndMappingAndAutoConfigDisablesSetButtons()
 		{
 			io.module.autoConfig = true;
 			MultiDOAlarmCtrl ctrl = Show();
 			Assert.False(ControlTests.Button(ctrl, "btnSetPowerOn").Enabled);
 			Assert.False(ControlTests.Button(ctrl, "btnSetSafeValue").Enabled);
 
+			ControlTests.Select(ctrl, "DO_0 Normal DO OFF");
 			io.module.ID = "02";
 			ctrl.UpdateAlarmMap(hi, lo);
 			ctrl.UpdateMultiDOAlarmStatus(new byte[3]);
-			Assert.Equal(new[] { "DO_0 Normal DO OFF", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
+			Assert.Equal(new[] { "DO_0 Normal DO ON", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
 			Assert.Equal("AI_0_High_Alarm(Latch)", ControlTests.Tree(ctrl).Nodes[0].Nodes[1].Nodes[0].Text);
 			Assert.Equal("AI_2_High_Alarm(Momentary)", ControlTests.Tree(ctrl).Nodes[0].Nodes[2].Nodes[0].Text);
 		}
@@ -172,7 +175,7 @@ namespace LANNOTRA.Tests
 			ControlTests.Show(new CIO(other), true, ControlTests.NoAlarms(1), ControlTests.NoAlarms(1));
 			ctrl.UpdateMultiDOAlarmStatus(new byte[3]);
 			Assert.Equal(new[] { "DO_0 Normal DO OFF", "DO_1 Alarm DO ON", "DO_2 Alarm DO OFF" }, ControlTests.Labels(ctrl));
-			Assert.Equal(2, ControlTests.Tree(ctrl).Nodes[0].Nodes[1].Nodes.Count);
+			Assert.Equal(3, ControlTests.Tree(ctrl).Nodes[0].Nodes[1].Nodes.Count);
 		}
 	}
 }
