@@ -273,8 +273,8 @@ namespace LANNOTRA
 			{
 				powerONValue = po;
 				safeValue = sa;
-				Protocol.toBinary((uint)po,gIO.module.doCh,powerOnBit);
-				Protocol.toBinary((uint)sa, gIO.module.doCh,safeBit);
+				Protocol.toBinary(po,gIO.module.doCh,powerOnBit);
+				Protocol.toBinary(sa, gIO.module.doCh,safeBit);
 			}
 
 			return status;
