@@ -710,8 +710,8 @@ namespace LANNOTRA
 		private short ClearAlarmLatch(short chIndex,short hilo)
 		{
 			short status = 0;
-			string[] sTmp = {"Low","High"};
-			CmdDebug cmd = new CmdDebug("Clear" + sTmp[hilo] + "AlarmLatch");
+			string[] hiloName = {"Low","High"};
+			CmdDebug cmd = new CmdDebug("Clear" + hiloName[hilo] + "AlarmLatch");
 			status = AIProtocol.ClearAI_AlarmLatch(gIO, ref cmd, hilo, chIndex);
 			return status;
 		}
@@ -774,14 +774,14 @@ namespace LANNOTRA
 			}
 			else if (s.IndexOf("Latch") >= 0)
 			{
-				short doId = System.Convert.ToInt16((s.Substring(3,idLen)));
+				short aiId = System.Convert.ToInt16((s.Substring(3,idLen)));
 				short hilo = 0;
 				if (s.IndexOf("High") >= 0)
 					hilo = 1;
 				else
 					hilo =0;
 				MessageBox.Show("Clear " + e.Node.Text,"Information"); 
-				ClearAlarmLatch(doId,hilo);
+				ClearAlarmLatch(aiId,hilo);
 			}
 			// Toggle followed by ExpandAll leaves the tree fully expanded whatever state Toggle
 			// produced.
